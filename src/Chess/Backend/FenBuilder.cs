@@ -13,6 +13,13 @@ namespace Chess.Backend
 		public string FenString { get; }
 		private Board board;
 
+		/// <summary>
+		/// A position with no timers: they, the main time and the bonus are written as 0.
+		/// </summary>
+		public FenBuilder(Board board) : this(board, 0, 0, 0, 0)
+		{
+		}
+
 		public FenBuilder(Board board, float timerWhite, float timerBlack, float timeMain, int turnBonus)
 		{
 			this.board = board;

@@ -24,13 +24,14 @@ namespace Chess.Backend.Pieces
 			{
 				int indexForLoop = index + (i * 8);
 				// The side steps are allowed only when the neighbour index stays in the same row,
-				// which stops wrapping from the h-file to the a-file.
+				// which stops wrapping between the h-file and the a-file. The a-file is tested by its
+				// file, since (0 - 1) / 8 is 0 in C#.
 				if ((index + 1) / 8 == indexRow)
 				{
 					moves.AddIfNotNull(GetMove(piece, index, indexForLoop + 1, board));
 				}
 
-				if ((index - 1) / 8 == indexRow)
+				if (index % 8 != 0)
 				{
 					moves.AddIfNotNull(GetMove(piece, index, indexForLoop - 1, board));
 				}

@@ -39,7 +39,7 @@ namespace Chess.Backend.Pieces
 		private bool IsKingOnPathNotInCheck(Board board)
 		{
 			int kingCurrentPos = 4 + whiteIndexOffset;
-			List<Move> enemyMoves = board.GetMoves(!IsWhite);
+			List<Move> enemyMoves = board.GetMoves(!IsWhite).ToList();
 
 			foreach (Move enemyMove in enemyMoves)
 			{
@@ -89,7 +89,7 @@ namespace Chess.Backend.Pieces
 			// and the squares between clear.
 			if (IsOnStartPos && IsKingOnStartPos(board) && IsKingOnPathNotInCheck(board) && IsPathBetweenRookAndKingClear(board))
 			{
-				return new Move(board.GetPieceIndex(this), kingStartPos, this, true);
+				return new Move(board.GetPieceIndex(this), kingStartPos, this, true, false);
 			}
 
 			return null;
