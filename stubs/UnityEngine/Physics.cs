@@ -10,7 +10,7 @@ namespace UnityEngine
     public struct LayerMask
     {
         /// <summary>The project's layer names by number (set by the host beyond Unity's built-in ones).</summary>
-        public static readonly string[] LayerNames = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+        public static readonly string[] LayerNames = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "" };
 
         public int value;
 
