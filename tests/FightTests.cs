@@ -37,7 +37,11 @@ namespace Game.Tests
             Capture(white: true);
             Assert.Equal("10 / 10", Text("MagazineText"));
 
-            Run("send mouse Look 1 -2", "send mouse Fire hold", "wait 0.2");
+            Run("send mouse Look 1 -2", "send mouse Fire hold", "wait 0.05");
+            Transform gun = GameObject.Find("Gun").transform;
+            Assert.True(gun.position.x < gun.parent.position.x, "recoil pushes the gun back toward the fighter");
+            Run("wait 0.15");
+            Assert.Equal(gun.parent.position.x, gun.position.x);
             Assert.Equal("9 / 10", Text("MagazineText"));
             Assert.Equal(80, Health("BlackFighter").Health);
             LineRenderer aimLine = GameObject.Find("Gun").GetComponent<LineRenderer>();
