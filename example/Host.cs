@@ -150,19 +150,9 @@ namespace Example
 
         private static List<(Component, MethodInfo)> Handlers(GameObject player, string methodName)
         {
-            return player.GetComponents<MonoBehaviour>().Concat(Children(player).SelectMany(c => c.GetComponents<MonoBehaviour>()))
+            return player.GetComponentsInChildren<MonoBehaviour>()
                 .Select(c => ((Component)c, c.GetType().GetMethod(methodName, new[] { typeof(InputAction.CallbackContext) })))
                 .Where(h => h.Item2 != null).ToList();
-        }
-
-        private static IEnumerable<GameObject> Children(GameObject go)
-        {
-            for (int i = 0; i < go.transform.childCount; i++)
-            {
-                GameObject child = go.transform.GetChild(i).gameObject;
-                yield return child;
-                foreach (GameObject descendant in Children(child)) yield return descendant;
-            }
         }
 
         private static void Call(MethodInfo method, object target, params object[] arguments)
@@ -198,7 +188,7 @@ namespace Example
         public void Show()
         {
             output.WriteLine("scene: " + SceneManager.GetActiveScene().name);
-            foreach (TMP_Text text in Engine.AllObjects().Where(go => go.activeInHierarchy).Select(go => go.GetComponent<TMP_Text>()))
+            foreach (TMP_Text text in Engine.ActiveObjects().Select(go => go.GetComponent<TMP_Text>()))
             {
                 if (text != null && text.enabled && text.text != "") output.WriteLine("  " + text.gameObject.name + ": " + text.text);
             }
@@ -217,7 +207,7 @@ namespace Example
         private void ShowSprites()
         {
             var front = new Dictionary<(int x, int y), SpriteRenderer>();
-            foreach (SpriteRenderer renderer in Engine.AllObjects().Where(go => go.activeInHierarchy).SelectMany(go => go.GetComponents<SpriteRenderer>()))
+            foreach (SpriteRenderer renderer in Engine.ActiveObjects().SelectMany(go => go.GetComponents<SpriteRenderer>()))
             {
                 if (!renderer.enabled || renderer.sprite == null) continue;
                 Vector3 position = renderer.transform.position;

@@ -115,6 +115,12 @@ namespace UnityEngine
             return default;
         }
 
+        /// <summary>This object's components of type T and those of all its descendants, active or not.</summary>
+        public T[] GetComponentsInChildren<T>()
+        {
+            return components.OfType<T>().Concat(transform.Children.SelectMany(child => child.gameObject.GetComponentsInChildren<T>())).ToArray();
+        }
+
         public bool CompareTag(string tagName) => tag == tagName;
 
         public void SetActive(bool value)
@@ -212,8 +218,6 @@ namespace UnityEngine
 
         internal IReadOnlyList<Transform> Children => children;
         internal void RemoveChild(Transform child) => children.Remove(child);
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         public Transform root => parentTransform == null ? this : parentTransform.root;
 
