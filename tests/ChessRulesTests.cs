@@ -76,6 +76,7 @@ namespace Game.Tests
         [InlineData("r3k2r/8/8/8/8/8/8/R3KB1R w KQkq - 0 1")]   // a bishop stands between king and rook
         [InlineData("r3k2r/8/8/8/8/8/8/R3K2R w Qkq - 0 1")]     // the rook has moved: no castling letter
         [InlineData("r3k2r/8/8/8/8/8/5r2/R3K2R w KQkq - 0 1")]  // f1 is attacked
+        [InlineData("r3k2r/8/8/8/8/8/8/R3K2R w - - 0 1")]       // no side may castle
         public void KingSideCastlingIsRefused(string position)
         {
             Board board = new Board(new Fen(position));

@@ -83,6 +83,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void CapturedPiecesAreShownBesideTheBoardAndClearedForANewPosition()
+        {
+            StartFrom("rnb1kbnr/pppppppp/8/8/8/8/PPPPPPPP/RNBQKBNR w KQkq - 0 1 300 300 0 0");
+            var deadPieces = Engine.AllObjects().Where(go => go.name == "deadPiece").Select(go => go.GetComponent<SpriteRenderer>());
+            Assert.Equal(new[] { "bQ" }, deadPieces.Where(r => r.sprite != null).Select(r => r.sprite.name));
+
+            ChessBoard.FenString = Fen.StartBoard;
+            ChessBoard.UpdatePieces();
+            Assert.All(deadPieces, r => Assert.Null(r.sprite));
+        }
+
+        [Fact]
         public void CaptureStartsTheFightWithAttackerAndDefenderStored()
         {
             StartFrom("4k3/8/8/3p4/4P3/8/8/4K3 w - - 0 1 300 300 0 0");
@@ -138,6 +150,8 @@ namespace Game.Tests
             Assert.All(MovePreviews, s => Assert.Null(s));
             Run("ui ResumeButton");
             Move(true, 52, 36);
+            // Black is on turn, so white's clock stays still through a pause and a resume.
+            Run("send keyboard PauseButton", "ui ResumeButton", "wait 1");
             Run("send keyboard PauseButton", "ui BackToMainMenuButton", "wait 0.1");
             Assert.Equal("MainMenu", Scene);
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Chess.Backend;
 using Player.HealthSystem;
 using UnityEngine;
@@ -70,6 +71,11 @@ namespace Game.Tests
             Assert.Equal("10 / 10", Text("MagazineText"));
             Assert.False(Active("ReloadSlider"));
             Assert.Equal(100, Health("BlackFighter").Health);
+
+            // Three bullets a shot: the fourth shot has one round left and fires only that one.
+            typeof(Gun).GetField("_bulletsPerShot", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(GameObject.Find("WhiteFighter").GetComponent<Player.CharacterController.FighterController>().Stats.GunStats, 3);
+            Run("send mouse Fire hold", "wait 2", "send mouse Fire release");
+            Assert.Equal("0 / 10", Text("MagazineText"));
         }
 
         [Fact]
@@ -126,6 +132,9 @@ namespace Game.Tests
             Assert.False(Active("Hitbox"));
             Assert.Equal(75, Health("WhiteFighter").Health);
             Assert.Equal(100, Health("BlackFighter").Health);
+            // The blood turns with the swing, to the left, as for a bullet flying left.
+            Transform blood = Engine.AllObjects().Single(go => go.name == "BloodEffect" && go.transform.parent.name == "WhiteFighter").transform;
+            Assert.True(Vector3.Angle(Quaternion.Euler(180, -90, 90) * Vector3.forward, blood.rotation * Vector3.forward) < 1f);
             Animator animator = GameObject.Find("Sword").GetComponent<Animator>();
             Assert.True(animator.enabled);
             Run("wait 0.2");

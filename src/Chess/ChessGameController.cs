@@ -484,7 +484,8 @@ namespace Chess
 
       public void ChangePauseState()
       {
-         if (GameFinished)
+         // NoInput without a pause means the fight scene is loading; resuming would reopen the board.
+         if (GameFinished || (inputState == InputState.NoInput && !gamePaused))
          {
             return;
          }
@@ -517,11 +518,13 @@ namespace Chess
       {
          pauseScreen.SetActive(false);
          // Resuming always returns to piece selection, so any selection made before pausing is
-         // dropped.
+         // dropped, and its shown moves and promotion choices with it.
          inputState = InputState.PieceSelection;
+         chessBoard.ClearMovePreview();
+         chessBoard.UnshowPromMoves();
 
-         timers[White].ResumeClock();
-         timers[Black].ResumeClock();
+         // Only the side on turn had a running timer before the pause.
+         timers[Convert.ToInt32(board.WhitesTurn)].ResumeClock();
          mainClock.ResumeClock();
 
          gamePaused = false;

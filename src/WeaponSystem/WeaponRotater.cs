@@ -45,7 +45,8 @@ namespace WeaponSystem
 
         private void Update()
         {
-            mousePosition = mainCamera.ScreenToWorldPoint(Mouse.current.position.ReadValue());
+            // Without a mouse there is no pointer to read; the gamepad path does not need it.
+            mousePosition = mainCamera.ScreenToWorldPoint(Mouse.current?.position.ReadValue() ?? Vector2.zero);
 
             lookDirection = mousePosition - transform.parent.position;
 

@@ -144,7 +144,8 @@ namespace Chess.Backend
 
 		private void SetCastling(string castling, Piece[] pieces)
 		{
-			if (castling == "-") return;
+			// With every letter present no rook is marked moved; "-", like any missing letter, marks them.
+			if (castling == "KQkq") return;
 
 			string castleableRooks = "KQkq";
 

@@ -357,24 +357,25 @@ namespace Chess.Frontend
             lastMoveColor.a = .2f;
             
             // The castle ghosts are drawn at fixed offsets from FromSquare, a king sprite (6) and
-            // a rook sprite (4). These offsets assume the FromSquare convention used by
-            // Board.DoCastleMove.
+            // a rook sprite (4), negative for black. These offsets assume the FromSquare
+            // convention used by Board.DoCastleMove.
+            int colourSign = move.PieceToMove.IsWhite ? 1 : -1;
             if (move.CastleState == Move.Castle.King)
             {
-                pieceSpriteRenderer[move.FromSquare+2].sprite = pieceSprites.GetSprite(4);
+                pieceSpriteRenderer[move.FromSquare+2].sprite = pieceSprites.GetSprite(4 * colourSign);
                 pieceSpriteRenderer[move.FromSquare+2].color = lastMoveColor;
                 
-                pieceSpriteRenderer[move.FromSquare-1].sprite = pieceSprites.GetSprite(6);
+                pieceSpriteRenderer[move.FromSquare-1].sprite = pieceSprites.GetSprite(6 * colourSign);
                 pieceSpriteRenderer[move.FromSquare-1].color = lastMoveColor;
                 return;
             }
 
             if (move.CastleState == Move.Castle.Queen)
             {
-                pieceSpriteRenderer[move.FromSquare+1].sprite = pieceSprites.GetSprite(6);
+                pieceSpriteRenderer[move.FromSquare+1].sprite = pieceSprites.GetSprite(6 * colourSign);
                 pieceSpriteRenderer[move.FromSquare+1].color = lastMoveColor;
                 
-                pieceSpriteRenderer[move.FromSquare-3].sprite = pieceSprites.GetSprite(4);
+                pieceSpriteRenderer[move.FromSquare-3].sprite = pieceSprites.GetSprite(4 * colourSign);
                 pieceSpriteRenderer[move.FromSquare-3].color = lastMoveColor;
                 return;
             }
@@ -433,8 +434,9 @@ namespace Chess.Frontend
         {
             //import cause the real position is in float
             //the offset are needed since the board is not exactly in the middle
-            return new Vector2Int((int) ((worldPos.x / SpritePosOffset) - chessBoardOffset.x)
-                , (int) ((-worldPos.y / SpritePosOffset) + chessBoardOffset.y));
+            //floored, so a point just off the left or top edge gives -1 and not 0
+            return new Vector2Int(Mathf.FloorToInt((worldPos.x / SpritePosOffset) - chessBoardOffset.x)
+                , Mathf.FloorToInt((-worldPos.y / SpritePosOffset) + chessBoardOffset.y));
         }
         
         /// <summary>
@@ -549,6 +551,12 @@ namespace Chess.Frontend
             //iterats over each dead pice, if it's white or black and displayes it at the transform position of the corresponding dead pieces renderer
             int whitePawn = 0, blackPawn = 0;
             int whitePromotedPawns = 8, blackPromotedPawns = 8;
+
+            // Emptied first, so that a new position shows none of an earlier position's captures.
+            foreach (SpriteRenderer deadPieceRenderer in whiteDeadPieces.Concat(blackDeadPieces))
+            {
+                deadPieceRenderer.sprite = null;
+            }
 
             foreach (Piece deadPiece in Board.DeadPieces)
             {

@@ -104,7 +104,8 @@ namespace WeaponSystem.GunSystem
 
             if (gun.BulletsPerShot > 1)
             {
-                for (int i = 0; i < gun.BulletsPerShot; i++)
+                // Ends early when the magazine runs empty, so no shot takes more than the rounds left.
+                for (int i = 0; i < gun.BulletsPerShot && bulletAmount > 0; i++)
                 {
                     ShootNextBullet();
                     bulletCounter++;

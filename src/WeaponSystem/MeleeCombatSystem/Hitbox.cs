@@ -20,7 +20,7 @@ namespace WeaponSystem.MeleeCombatSystem
         {
             if (collision.CompareTag("Player") && !collision.transform.Equals(player))
             {
-                collision.GetComponent<PlayerHealth>().TakeDamage(Damage, Vector2.Angle(transform.position, Vector2.right));
+                collision.GetComponent<PlayerHealth>().TakeDamage(Damage, Vector2.Angle(transform.right, Vector2.right));
             }
         }
     }
